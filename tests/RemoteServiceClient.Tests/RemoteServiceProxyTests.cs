@@ -32,7 +32,7 @@ namespace RemoteServiceClient.Tests
         [Fact]
         public void ProgramLogin()
         {
-            RemoteServiceProxy proxy = new RemoteServiceProxy();
+            using RemoteServiceProxy proxy = new RemoteServiceProxy();
             proxy.Set_Appserver("localhost", servidor.Puerto);
             Object dataOut;
             String txtError;
@@ -44,7 +44,7 @@ namespace RemoteServiceClient.Tests
         [Fact]
         public void AS_ApplyUpdatesAndAS_GetRecords()
         {
-            RemoteServiceProxy proxy = servidor.Conectar("ana");
+            using RemoteServiceProxy proxy = servidor.Conectar("ana");
 
             Assert.Same(DBNull.Value, Aplicar(proxy, "Empleados"));
             Assert.Equal(new Object[] { new Object[] { 1, "Ana" }, new Object[] { 2, "Luis" } }, Leer(proxy, "Empleados", DBNull.Value));
@@ -53,7 +53,8 @@ namespace RemoteServiceClient.Tests
         [Fact]
         public void AS_DataRequest()
         {
-            Object[] respuesta = (Object[])servidor.Conectar("ana").AS_DataRequest("Nomina", new Object[] { "mes", 3 });
+            using RemoteServiceProxy proxy = servidor.Conectar("ana");
+            Object[] respuesta = (Object[])proxy.AS_DataRequest("Nomina", new Object[] { "mes", 3 });
 
             Assert.Equal(new Object[] { "Nomina", new Object[] { "mes", 3 } }, respuesta);
         }
@@ -61,7 +62,7 @@ namespace RemoteServiceClient.Tests
         [Fact]
         public void AS_GetProviderNames()
         {
-            RemoteServiceProxy proxy = servidor.Conectar("ana");
+            using RemoteServiceProxy proxy = servidor.Conectar("ana");
             Aplicar(proxy, "Cargos");
 
             Assert.Contains("Cargos", ((String)proxy.AS_GetProviderNames()).Split(','));
@@ -70,7 +71,7 @@ namespace RemoteServiceClient.Tests
         [Fact]
         public void AS_GetParamsHoldsASingleParamsSentAsOneItemArray()
         {
-            RemoteServiceProxy proxy = servidor.Conectar("ana");
+            using RemoteServiceProxy proxy = servidor.Conectar("ana");
             Leer(proxy, "Sedes", "codigo");
 
             Assert.Equal(new Object[] { "codigo" }, proxy.AS_GetParams("Sedes", ref ownerData));
@@ -79,7 +80,7 @@ namespace RemoteServiceClient.Tests
         [Fact]
         public void AS_RowRequest()
         {
-            RemoteServiceProxy proxy = servidor.Conectar("ana");
+            using RemoteServiceProxy proxy = servidor.Conectar("ana");
             Aplicar(proxy, "Areas");
 
             Assert.Equal(new Object[] { 2, "Luis" }, proxy.AS_RowRequest("Areas", 1, 0, ref ownerData));
@@ -89,7 +90,8 @@ namespace RemoteServiceClient.Tests
         public void AS_Execute()
         {
             Object parametros = "activo";
-            servidor.Conectar("ana").AS_Execute("Contratos", "cerrar", ref parametros, ref ownerData);
+            using RemoteServiceProxy proxy = servidor.Conectar("ana");
+            proxy.AS_Execute("Contratos", "cerrar", ref parametros, ref ownerData);
 
             Assert.Equal(new Object[] { "Contratos", "cerrar", "activo" }, parametros);
         }
@@ -97,7 +99,7 @@ namespace RemoteServiceClient.Tests
         [Fact]
         public void GenericAndAsignaEmpresa()
         {
-            RemoteServiceProxy proxy = servidor.Conectar("luis");
+            using RemoteServiceProxy proxy = servidor.Conectar("luis");
             Object dataOut;
             Assert.Equal(0, proxy.Generic(new Object[] { "consulta", 7 }, out dataOut));
             Assert.Equal(new Object[] { "luis", null, "consulta", 7 }, dataOut);
@@ -111,7 +113,8 @@ namespace RemoteServiceClient.Tests
         [Fact]
         public void BuscarFechaServidor()
         {
-            DateTime fecha = servidor.Conectar("ana").BuscarFechaServidor();
+            using RemoteServiceProxy proxy = servidor.Conectar("ana");
+            DateTime fecha = proxy.BuscarFechaServidor();
 
             Assert.InRange(fecha, DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
         }
@@ -119,7 +122,8 @@ namespace RemoteServiceClient.Tests
         [Fact]
         public void ActualizarSalidas()
         {
-            servidor.Conectar("pedro").ActualizarSalidas("NMPROG01");
+            using RemoteServiceProxy proxy = servidor.Conectar("pedro");
+            proxy.ActualizarSalidas("NMPROG01");
 
             Assert.Equal("ActualizarSalidas usuario=pedro [NMPROG01]", servidor.Linea("NMPROG01"));
         }
@@ -127,8 +131,9 @@ namespace RemoteServiceClient.Tests
         [Fact]
         public void BuscarPathProgramaArreglo()
         {
+            using RemoteServiceProxy proxy = servidor.Conectar("ana");
             Object dataOut;
-            servidor.Conectar("ana").BuscarPathProgramaArreglo(new Object[] { "NM01", "NM02" }, "p", "A", "ana", out dataOut);
+            proxy.BuscarPathProgramaArreglo(new Object[] { "NM01", "NM02" }, "p", "A", "ana", out dataOut);
 
             Assert.Equal(new Object[] { new Object[] { "NM01", "p", "A", "ana" }, new Object[] { "NM02", "p", "A", "ana" } }, dataOut);
         }
@@ -136,16 +141,18 @@ namespace RemoteServiceClient.Tests
         [Fact]
         public void GenerarRMT()
         {
-            Assert.Equal(3, servidor.Conectar("ana").GenerarRMT(new Object[] { "a", "b", "c" }));
+            using RemoteServiceProxy proxy = servidor.Conectar("ana");
+            Assert.Equal(3, proxy.GenerarRMT(new Object[] { "a", "b", "c" }));
         }
 
         [Fact]
         public void EjecutarSQL()
         {
+            using RemoteServiceProxy proxy = servidor.Conectar("sara");
             Object dataOut;
             String error;
 
-            Assert.Equal(0, servidor.Conectar("sara").EjecutarSQL(new Object[] { "select 1" }, out dataOut, out error));
+            Assert.Equal(0, proxy.EjecutarSQL(new Object[] { "select 1" }, out dataOut, out error));
             Assert.Equal(new Object[] { "sara", null, "select 1" }, dataOut);
         }
 
@@ -161,7 +168,7 @@ namespace RemoteServiceClient.Tests
         [Fact]
         public void DBNullAndNullAreSentAsTheCOMCallerMeansThem()
         {
-            RemoteServiceProxy proxy = servidor.Conectar("ana");
+            using RemoteServiceProxy proxy = servidor.Conectar("ana");
             Leer(proxy, "Turnos", DBNull.Value, null);
             Assert.Equal("AS_GetRecords usuario=ana [Turnos, -1, 0, , []]", servidor.Linea("Turnos"));
             Assert.Equal(new Object[] { "" }, proxy.AS_GetParams("Turnos", ref ownerData));
@@ -175,7 +182,7 @@ namespace RemoteServiceClient.Tests
         [Fact]
         public void ServerErrorsReachTheCaller()
         {
-            RemoteServiceProxy proxy = new RemoteServiceProxy();
+            using RemoteServiceProxy proxy = new RemoteServiceProxy();
             proxy.Set_Appserver("localhost", servidor.Puerto);
             Assert.Equal("La sesion no ha ingresado: llame primero a ProgramLogin", Assert.Throws<COMException>(() => proxy.GenerarRMT(new Object[] { 1 })).Message);
 

@@ -18,7 +18,7 @@ namespace RemoteServiceClient.Tests
         [Fact]
         public void AS_GetRecordsLogsInAgain()
         {
-            RemoteServiceProxy proxy = servidor.Conectar("julia");
+            using RemoteServiceProxy proxy = servidor.Conectar("julia");
             servidor.Reiniciar();
 
             Int32 recsOut;
@@ -30,7 +30,7 @@ namespace RemoteServiceClient.Tests
         [Fact]
         public void EjecutarSQLLogsInAgain()
         {
-            RemoteServiceProxy proxy = servidor.Conectar("tomas");
+            using RemoteServiceProxy proxy = servidor.Conectar("tomas");
             servidor.Reiniciar();
 
             Object dataOut;
@@ -51,7 +51,7 @@ namespace RemoteServiceClient.Tests
         [Fact]
         public void RefusedSavedLoginReachesTheCaller()
         {
-            RemoteServiceProxy proxy = servidor.Conectar("");
+            using RemoteServiceProxy proxy = servidor.Conectar("");
             servidor.Reiniciar();
 
             Int32 recsOut;
