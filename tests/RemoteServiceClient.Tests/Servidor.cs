@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using RemoteServiceClient;
 
 namespace RemoteServiceClient.Tests
 {
