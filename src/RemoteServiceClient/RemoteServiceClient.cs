@@ -91,14 +91,7 @@ namespace RemoteServiceClient
             }
             catch (TimeoutException exc)
             {
-                InicializaServer();
-                Object lArr2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (lArr2 == null)
-                {
-                    return DBNull.Value;
-                }
-
-                return lArr2;
+                throw new COMException(exc.GetType().FullName + Message);
             }
             catch (Exception exc)
             {
@@ -531,14 +524,7 @@ namespace RemoteServiceClient
             }
             catch (TimeoutException exc)
             {
-                InicializaServer();
-                Object[] pdataIN = (Object[])pDataIN;
-                Object[] RetOUT;
-
-                Int32 RetSP = com.EjecutarSQL(pdataIN, out RetOUT, out pStError);
-                pDataOUT = RetOUT;
-
-                return RetSP;
+                throw new COMException(exc.GetType().FullName + "  " + Message);
             }
             catch (Exception exc)
             {

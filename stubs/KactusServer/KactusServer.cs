@@ -1,6 +1,6 @@
 // Stand-in for the Kactus application server, a host program that these machines lack: a plain WCF
 // service of the IRemoteServiceWcf contract over net.tcp, built for net48 and run under Mono, that answers
-// from each call's input and its session's state. Start: mono KactusServer.exe PORT
+// from each call's input and its session's state. Start: mono KactusServer.exe PORT [MILLISECONDS each call takes]
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,6 +17,7 @@ namespace KactusServer
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
     public class KactusService : IRemoteServiceWcf
     {
+        public static Int32 Demora;
         private static readonly Dictionary<String, List<Object>> Filas = new Dictionary<String, List<Object>>();
         private readonly Dictionary<String, Object[]> Parametros = new Dictionary<String, Object[]>();
         private String usuario;
@@ -25,6 +26,7 @@ namespace KactusServer
         private void Servir(String operacion, params Object[] datos)
         {
             Console.WriteLine(operacion + " usuario=" + usuario + " " + Texto(datos));
+            Thread.Sleep(Demora);
             if (usuario == null && operacion != "ProgramLogin")
             {
                 throw new FaultException("La sesion no ha ingresado: llame primero a ProgramLogin");
@@ -237,6 +239,7 @@ namespace KactusServer
         public static void Main(String[] args)
         {
             String address = "net.tcp://127.0.0.1:" + args[0] + "/KNmCTPInWCF";
+            KactusService.Demora = args.Length > 1 ? Int32.Parse(args[1]) : 0;
             ServiceHost host = new ServiceHost(typeof(KactusService));
             ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(IRemoteServiceWcf), new NetTcpBinding(SecurityMode.None), address);
             foreach (OperationDescription operation in endpoint.Contract.Operations)

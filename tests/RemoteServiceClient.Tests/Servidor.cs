@@ -25,7 +25,7 @@ namespace RemoteServiceClient.Tests
             Iniciar();
         }
 
-        public void Iniciar()
+        public void Iniciar(String demora = "0")
         {
             lineas.Clear();
             String raiz = AppContext.BaseDirectory;
@@ -33,7 +33,7 @@ namespace RemoteServiceClient.Tests
             {
                 raiz = Path.GetDirectoryName(raiz.TrimEnd('/'));
             }
-            ProcessStartInfo inicio = new ProcessStartInfo("mono", Path.Combine(raiz, "stubs/KactusServer/bin/Debug/net48/KactusServer.exe") + " " + Puerto);
+            ProcessStartInfo inicio = new ProcessStartInfo("mono", Path.Combine(raiz, "stubs/KactusServer/bin/Debug/net48/KactusServer.exe") + " " + Puerto + " " + demora);
             inicio.RedirectStandardOutput = true;
             proceso = Process.Start(inicio);
             proceso.OutputDataReceived += (s, e) => { lock (lineas) { if (e.Data != null) lineas.Add(e.Data); } };
@@ -47,10 +47,10 @@ namespace RemoteServiceClient.Tests
             proceso.WaitForExit();
         }
 
-        public void Reiniciar()
+        public void Reiniciar(String demora = "0")
         {
             Detener();
-            Iniciar();
+            Iniciar(demora);
         }
 
         // The last line printed by the stand-in that contains the text, waiting up to 20 seconds for it.
