@@ -307,13 +307,13 @@ namespace RemoteServiceClient
             {
                 p_data_out = 0;
                 p_txtError = exc.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException exc)
             {
                 p_data_out = 0;
                 p_txtError = exc.Message;
-                return 0;
+                return 1;
             }
             catch (Exception exc)
             {

@@ -39,6 +39,10 @@ namespace RemoteServiceClient.Tests
 
             Assert.Equal(0, proxy.ProgramLogin(new Object[] { "marta" }, out dataOut, out txtError));
             Assert.Equal(new Object[] { "marta" }, dataOut);
+
+            using RemoteServiceProxy sinServidor = new RemoteServiceProxy();
+            sinServidor.Set_Appserver("localhost", "1");
+            Assert.Equal(1, sinServidor.ProgramLogin(new Object[] { "marta" }, out dataOut, out txtError));
         }
 
         [Fact]
