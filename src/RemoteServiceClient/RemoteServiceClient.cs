@@ -11,7 +11,7 @@ namespace RemoteServiceClient
     [Guid("440EDA70-A1CA-4594-A1FF-018D79A7207E")]
     public interface IRemoteService
     {
-        void Set_Appserver(String valueA, String valueB);
+        void Set_Appserver(String host, String port);
 
         int ProgramLogin(Object p_data_in, out Object p_data_out, out String p_txtError);
         int Generic(Object pDataIN, out Object pDataOUT);
@@ -32,8 +32,8 @@ namespace RemoteServiceClient
         private Object g_data_in;
         private Object g_data_out;
         private String g_Txterror;
-        private String g_valueA;
-        private String g_valueB;
+        private String g_host;
+        private String g_port;
 
         private String Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         public RemoteServiceProxy()
@@ -42,7 +42,7 @@ namespace RemoteServiceClient
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
 
             int lvalor = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
             if (lvalor == 1)
@@ -51,12 +51,12 @@ namespace RemoteServiceClient
             }
         }
 
-        public void Set_Appserver(String valueA, String valueB)
+        public void Set_Appserver(String host, String port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
-            com = new ServiceWrapper<IRemoteServiceWcf>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IRemoteServiceWcf>(host, port).Channel;
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
