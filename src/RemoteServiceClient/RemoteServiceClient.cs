@@ -446,9 +446,7 @@ namespace RemoteServiceClient
             {
                 Object[] pdataIN = (Object[])pDataIN;
 
-                Int32 RetSP = com.GenerarRMT(pdataIN);
-
-                return RetSP;
+                return com.GenerarRMT(pdataIN);
             }
             catch (FaultException exc)
             {
