@@ -78,7 +78,7 @@ namespace RemoteServiceClient
             {
                 throw new COMException(exc.Message);
             }
-            catch (System.ServiceModel.CommunicationException exc)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 Object lArr2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -131,14 +131,14 @@ namespace RemoteServiceClient
             {
                 throw new COMException(exc.Message);
             }
-            catch (System.ServiceModel.CommunicationException exc)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 Object lArr2 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref lParams, ref OwnerData);
                 Params = "";
                 return lArr2;
             }
-            catch (TimeoutException exc)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 Object lArr2 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref lParams, ref OwnerData);
@@ -171,7 +171,7 @@ namespace RemoteServiceClient
             {
                 throw new COMException(exc.Message);
             }
-            catch (System.ServiceModel.CommunicationException exc)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, lParams);
@@ -196,7 +196,7 @@ namespace RemoteServiceClient
             {
                 throw new COMException(exc.Message);
             }
-            catch (System.ServiceModel.CommunicationException exc)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -221,7 +221,7 @@ namespace RemoteServiceClient
             {
                 throw new COMException(exc.Message);
             }
-            catch (System.ServiceModel.CommunicationException exc)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -246,7 +246,7 @@ namespace RemoteServiceClient
             {
                 throw new COMException(exc.Message);
             }
-            catch (System.ServiceModel.CommunicationException exc)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -509,7 +509,7 @@ namespace RemoteServiceClient
             {
                 throw new COMException(exc.Message);
             }
-            catch (System.ServiceModel.CommunicationException exc)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 Object[] pdataIN = (Object[])pDataIN;
